@@ -63,16 +63,14 @@ namespace SevenDaysServer
         {
             using var reader = new StreamReader(client.GetStream());
             var words = reader.ReadLine()?.Split(' ', 2);
-            if (words?.Length != 2 || Banned.Contains(words[0]))
+            Player player = null;
+            lock (Players)
+                if (words?.Length == 2 && !Banned.Contains(words[0]))
+                    Players.Add(player = new Player { EntityId = nextEntityId++, PlatformId = words[0], Name = words[1], Client = client });
+            if (player == null)
             {
                 client.Close();
                 return;
-            }
-            var player = new Player { PlatformId = words[0], Name = words[1], Client = client };
-            lock (Players)
-            {
-                player.EntityId = nextEntityId++;
-                Players.Add(player);
             }
             Log($"Player connected, entityid={player.EntityId}, name={player.Name}, pltfmid={player.PlatformId}, crossid=EOS_{player.EntityId}, steamOwner={player.PlatformId}, ip=127.0.0.1");
             try
@@ -114,15 +112,16 @@ namespace SevenDaysServer
                     Environment.Exit(0);
                 Player player;
                 lock (Players)
+                {
                     player = Players.FirstOrDefault(p => words.Length == 2 && new[] { p.EntityId.ToString(), p.PlatformId, p.Name }.Contains(words[1]));
+                    if (words[0] == "ban" && player != null)
+                        Banned.Add(player.PlatformId);
+                }
                 if (words[0] != "kick" && words[0] != "ban" || player == null)
                 {
                     writer.WriteLine($"*** ERROR: '{line}' is not a command or names no player");
                     continue;
                 }
-                if (words[0] == "ban")
-                    lock (Banned)
-                        Banned.Add(player.PlatformId);
                 player.Client.Client.Shutdown(SocketShutdown.Both);
             }
         }
