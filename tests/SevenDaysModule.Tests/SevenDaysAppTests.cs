@@ -103,6 +103,7 @@ namespace SevenDaysModule.Tests
             config.Server.GameDifficulty = SevenDaysConfig.ServerConfig.GameDifficultySetting.Hard;
             config.Server.Region = SevenDaysConfig.ServerConfig.ServerRegion.Europe;
             config.Server.BuildCreate = true;
+            config.Server.LandClaimDecayMode = SevenDaysConfig.ServerConfig.LandDecay.Exponential;
             config.Server.CustomTelnetPassword = "s3cret";
 
             UpdateAndStart();
@@ -118,6 +119,7 @@ namespace SevenDaysModule.Tests
             Assert.Equal("3", properties["GameDifficulty"]);
             Assert.Equal("Europe", properties["Region"]);
             Assert.Equal("true", properties["BuildCreate"]);
+            Assert.Equal("1", properties["LandClaimDecayMode"]);
             Assert.Equal("s3cret", properties["TelnetPassword"]);
             Assert.Contains(console, l => l.EndsWith("INF GamePref.ServerName = Test Host"));
             Assert.False(plugin.App.ServerProcess.HasExited);
@@ -162,6 +164,25 @@ namespace SevenDaysModule.Tests
             WaitFor(() => second.HasExited);
             Thread.Sleep(1000);
             Assert.Same(second, plugin.App.ServerProcess);
+
+            // Stop, then Start while the old server is still shutting down (held by SIGSTOP; the stand-in exits at once).
+            plugin.App.Start();
+            WaitFor(() => console.Count(l => l.Contains("Started Telnet")) == 3);
+            var third = plugin.App.ServerProcess;
+            Process.Start("kill", "-STOP " + third.Id).WaitForExit();
+            plugin.App.Stop();
+            config.Server.ServerPort = FreePort();
+            config.Server.TelnetPort = FreePort();
+            plugin.App.Start();
+            WaitFor(() => console.Count(l => l.Contains("Started Telnet")) == 4);
+            var fourth = plugin.App.ServerProcess;
+            using var bob = Join("Steam_2 Bob");
+            WaitFor(() => plugin.App.Users.Any());
+            Process.Start("kill", "-CONT " + third.Id).WaitForExit();
+            WaitFor(() => third.HasExited);
+            Thread.Sleep(1000);
+            Assert.Same(fourth, plugin.App.ServerProcess);
+            Assert.Single(plugin.App.Users);
         }
     }
 }

@@ -115,10 +115,11 @@ namespace SevenDaysModule
                     Users = Users.Where(u => u.SessionID != disconnected.Groups[1].Value).ToList();
             }
             process.WaitForExit();
-            Users = new List<SevenDaysUser>();
+            if (process == ServerProcess)
+                Users = new List<SevenDaysUser>();
             telnet?.Close();
             telnet = null;
-            if (!stopping && config.Server.RestartOnFailure)
+            if (process == ServerProcess && !stopping && config.Server.RestartOnFailure)
                 Start();
         }
 

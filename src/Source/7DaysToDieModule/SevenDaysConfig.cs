@@ -413,8 +413,8 @@ namespace SevenDaysModule
             public enum LandDecay
             {
                 Linear,
-                Exponential = 2,
-                FullProtection = 3
+                Exponential = 1,
+                FullProtection = 2
             }
 
             public enum ZombieFeralSenseSetting
