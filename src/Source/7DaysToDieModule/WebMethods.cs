@@ -23,9 +23,7 @@ namespace SevenDaysModule
         [RequiresPermissions(InGameActionsPermissions.BanPlayer)]
         public void BanUserByID(string ID)
         {
-            var users = app.Users
-                .Where(u => u.Id == ID);
-            var user = users.FirstOrDefault();
+            var user = app.Users.FirstOrDefault(u => u.Id == ID);
             if (user == null)
                 return;
             app.WriteLine("ban " + user.SessionID);
@@ -36,9 +34,7 @@ namespace SevenDaysModule
         [RequiresPermissions(InGameActionsPermissions.KickPlayer)]
         public void KickUserByID(string ID)
         {
-            var users = app.Users
-                .Where(u => u.Id == ID);
-            var user = users.FirstOrDefault();
+            var user = app.Users.FirstOrDefault(u => u.Id == ID);
             if (user == null)
                 return;
             app.WriteLine("kick " + user.SessionID);
